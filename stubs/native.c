@@ -30,12 +30,15 @@ typedef uint16_t wchar16;
 typedef struct block {
 	uint32_t size;      /* bytes, header included */
 	uint32_t next;      /* next free block, 0 at the end (free blocks only) */
-	uint32_t pad[2];
+	uint32_t pad[2];    /* keeps the blocks 16-byte aligned */
 } block;
 
 static pthread_mutex_t heap_lock = PTHREAD_MUTEX_INITIALIZER;
-static block *free_list;
+static uint32_t free_list;   /* the first free block, 0 when none */
 static int heap_ready;
+
+#define BLOCK(address) ((block *)(uintptr_t)(address))
+#define ADDRESS(b) ((uint32_t)(uintptr_t)(b))
 
 static void heap_init(void)
 {
@@ -43,9 +46,9 @@ static void heap_init(void)
 		MAP_PRIVATE | MAP_ANONYMOUS | MAP_FIXED_NOREPLACE, -1, 0);
 	if (base != (void *)HEAP_BASE)
 		return;
-	free_list = base;
-	free_list->size = HEAP_SIZE;
-	free_list->next = 0;
+	BLOCK(HEAP_BASE)->size = HEAP_SIZE;
+	BLOCK(HEAP_BASE)->next = 0;
+	free_list = HEAP_BASE;
 	heap_ready = 1;
 }
 
@@ -58,8 +61,8 @@ static void *heap_alloc(size_t size)
 	pthread_mutex_lock(&heap_lock);
 	if (!heap_ready)
 		heap_init();
-	for (block **link = &free_list; *link; link = (block **)&(*link)->next) {
-		block *b = *link;
+	for (uint32_t *link = &free_list; *link; link = &BLOCK(*link)->next) {
+		block *b = BLOCK(*link);
 		if (b->size < need)
 			continue;
 		if (b->size - need >= sizeof(block) + ALIGN) {
@@ -67,9 +70,9 @@ static void *heap_alloc(size_t size)
 			rest->size = b->size - (uint32_t)need;
 			rest->next = b->next;
 			b->size = (uint32_t)need;
-			*link = rest;
+			*link = ADDRESS(rest);
 		} else {
-			*link = (block *)(uintptr_t)b->next;
+			*link = b->next;
 		}
 		result = b + 1;
 		break;
@@ -80,6 +83,7 @@ static void *heap_alloc(size_t size)
 	return result;
 }
 
+/* Returns a block to the address-ordered list, merging it with free neighbours. */
 static void heap_free(void *pointer)
 {
 	block *b, *prev = 0, *next;
@@ -87,24 +91,24 @@ static void heap_free(void *pointer)
 		return;
 	b = (block *)pointer - 1;
 	pthread_mutex_lock(&heap_lock);
-	next = free_list;
+	next = BLOCK(free_list);
 	while (next && next < b) {
 		prev = next;
-		next = (block *)(uintptr_t)next->next;
+		next = BLOCK(next->next);
 	}
-	b->next = (uint32_t)(uintptr_t)next;
+	b->next = ADDRESS(next);
 	if (next && (char *)b + b->size == (char *)next) {
 		b->size += next->size;
 		b->next = next->next;
 	}
 	if (prev) {
-		prev->next = (uint32_t)(uintptr_t)b;
+		prev->next = ADDRESS(b);
 		if ((char *)prev + prev->size == (char *)b) {
 			prev->size += b->size;
 			prev->next = b->next;
 		}
 	} else {
-		free_list = b;
+		free_list = ADDRESS(b);
 	}
 	pthread_mutex_unlock(&heap_lock);
 }

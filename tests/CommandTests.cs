@@ -29,26 +29,20 @@ public unsafe class CommandTests
 		Module1.CloseHandles(downloader);
 	}
 
-	// Fills an object with distinct bytes, so that each copied field shows where it came from.
-	private static byte* Filled(int size, byte seed)
+	// Copies an object filled with distinct bytes: the copied span must match and offset 0 stay clear.
+	private static void AssertCopies(int size, int copiedLength, Action<IntPtr, IntPtr> copy)
 	{
-		byte* memory = Native.Alloc<byte>(size);
+		byte* source = Native.Alloc<byte>(size);
+		byte* target = Native.Alloc<byte>(size);
 		for (int index = 0; index < size; index++)
 		{
-			memory[index] = (byte)(seed + index * 7);
+			source[index] = (byte)(index * 7 + 3);
 		}
-		return memory;
-	}
-
-	private static void AssertCopied(byte* target, byte* source, params (int Offset, int Length)[] fields)
-	{
+		copy((IntPtr)target, (IntPtr)source);
 		Assert.Equal(0, *(int*)target);
-		foreach (var (offset, length) in fields)
+		for (int index = 4; index < 4 + copiedLength; index++)
 		{
-			for (int index = offset; index < offset + length; index++)
-			{
-				Assert.True(target[index] == source[index], "byte " + index);
-			}
+			Assert.True(target[index] == source[index], "byte " + index);
 		}
 		Module1.delete(target);
 		Module1.delete(source);
@@ -57,29 +51,10 @@ public unsafe class CommandTests
 	[Fact]
 	public void CommandCopiesKeepOffsetZero()
 	{
-		byte* source = Filled(2104, 3);
-		byte* target = Native.Alloc<byte>(2104);
-		Module1.CopyCheckUpdates((CCheckUpdates*)target, (CCheckUpdates*)source);
-		AssertCopied(target, source, (4, 2100));
-
-		source = Filled(2096, 5);
-		target = Native.Alloc<byte>(2096);
-		Module1.CopyDownload((CDownload*)target, (CDownload*)source);
-		AssertCopied(target, source, (4, 2092));
-
-		source = Filled(1044, 7);
-		target = Native.Alloc<byte>(1044);
-		Module1.CopyInstall((CInstall*)target, (CInstall*)source);
-		AssertCopied(target, source, (4, 1040));
-
-		source = Filled(524, 9);
-		target = Native.Alloc<byte>(524);
-		Module1.CopyUninstall((CUninstall*)target, (CUninstall*)source);
-		AssertCopied(target, source, (4, 520));
-
-		source = Filled(1568, 11);
-		target = Native.Alloc<byte>(1568);
-		Module1.CopyImport((CImport*)target, (CImport*)source);
-		AssertCopied(target, source, (4, 1564));
+		AssertCopies(2104, 2100, (target, source) => Module1.CopyCheckUpdates((CCheckUpdates*)target, (CCheckUpdates*)source));
+		AssertCopies(2096, 2092, (target, source) => Module1.CopyDownload((CDownload*)target, (CDownload*)source));
+		AssertCopies(1044, 1040, (target, source) => Module1.CopyInstall((CInstall*)target, (CInstall*)source));
+		AssertCopies(524, 520, (target, source) => Module1.CopyUninstall((CUninstall*)target, (CUninstall*)source));
+		AssertCopies(1568, 1564, (target, source) => Module1.CopyImport((CImport*)target, (CImport*)source));
 	}
 }
