@@ -159,7 +159,7 @@ static uintptr_t pointer_cookie(void)
 void *_encode_pointer(void *pointer) { return (void *)((uintptr_t)pointer ^ pointer_cookie()); }
 void *_decode_pointer(void *pointer) { return (void *)((uintptr_t)pointer ^ pointer_cookie()); }
 
-long InterlockedDecrement(int32_t *addend)
+int32_t InterlockedDecrement(int32_t *addend)
 {
 	return __sync_sub_and_fetch(addend, 1);
 }
