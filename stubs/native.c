@@ -142,22 +142,20 @@ void _invalid_parameter_noinfo(void)
 	errno = EINVAL;
 }
 
+/* The per-process cookie is chosen once, when the library loads, so every caller sees the same. */
 static uintptr_t cookie;
 
-static uintptr_t pointer_cookie(void)
+__attribute__((constructor)) static void choose_cookie(void)
 {
-	if (!cookie) {
-		struct timespec now;
-		clock_gettime(CLOCK_REALTIME, &now);
-		cookie = ((uintptr_t)getpid() << 16) ^ (uintptr_t)now.tv_nsec ^ 0x5a5a5a5aUL;
-		if (!cookie)
-			cookie = 1;
-	}
-	return cookie;
+	struct timespec now;
+	clock_gettime(CLOCK_REALTIME, &now);
+	cookie = ((uintptr_t)getpid() << 16) ^ (uintptr_t)now.tv_nsec ^ 0x5a5a5a5aUL;
+	if (!cookie)
+		cookie = 1;
 }
 
-void *_encode_pointer(void *pointer) { return (void *)((uintptr_t)pointer ^ pointer_cookie()); }
-void *_decode_pointer(void *pointer) { return (void *)((uintptr_t)pointer ^ pointer_cookie()); }
+void *_encode_pointer(void *pointer) { return (void *)((uintptr_t)pointer ^ cookie); }
+void *_decode_pointer(void *pointer) { return (void *)((uintptr_t)pointer ^ cookie); }
 
 int32_t InterlockedDecrement(int32_t *addend)
 {
