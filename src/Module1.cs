@@ -1661,17 +1661,15 @@ internal static partial class Module1
 
 	internal unsafe static void CloseFile(CFileManager* self)
 	{
-		// The stream pointer at offset 8 is cleared only when fclose succeeds. A failed close
-		// leaves it set, and a later OpenFile will then skip reopening.
+		// The stream pointer at offset 8 is cleared after fclose whether or not it succeeds: a
+		// failed close still releases the stream, so a later OpenFile reopens the file.
 		uint stream = (uint)(*(int*)((nint)self + 8));
 		if (stream != 0)
 		{
 			// Buffered writes are flushed before the close.
 			fflush((_iobuf*)stream);
-			if (fclose((_iobuf*)(*(int*)((nint)self + 8))) == 0)
-			{
-				*(int*)((nint)self + 8) = 0;
-			}
+			fclose((_iobuf*)(*(int*)((nint)self + 8)));
+			*(int*)((nint)self + 8) = 0;
 		}
 	}
 
