@@ -1,28 +1,28 @@
 using System;
 using System.Runtime.InteropServices;
-using b;
+using CrtImplementationDetails;
 
 // The module's start-up and shutdown, as a C++/CLI module constructor and its CRT support do them.
 internal static partial class Module1
 {
 	// Per-process initializers ran.
-	internal static bool hk;
+	internal static bool processInitialized;
 
 	// Native initializers ran.
-	internal static bool hm;
+	internal static bool nativeInitialized;
 
 	// Native initializers ran here, so the native runtime is shut down with them.
-	internal static bool hq;
+	internal static bool nativeInitializedFromConstructor;
 
 	// The number of app domains that loaded the module.
-	internal static int hn;
+	internal static int domainCount;
 
 	// The process exit list: begin and end, both encoded, and its capacity in 4-byte slots.
-	internal unsafe static void** hx;
+	internal unsafe static void** __onexitbegin_m;
 
-	internal unsafe static void** hy;
+	internal unsafe static void** __onexitend_m;
 
-	internal static uint hw;
+	internal static uint __exit_list_size;
 
 	internal static __enative_startup_state __native_startup_state;
 
@@ -61,7 +61,7 @@ internal static partial class Module1
 		}
 	}
 
-	internal unsafe static void ahk(LanguageSupport* self)
+	internal unsafe static void RunInitializationSteps(LanguageSupport* self)
 	{
 		InitializeDefaultAppDomain(self);
 		SetSlotText((HandleSlot*)self, "The C++ module failed to load during appdomain initialization.\n");
@@ -71,36 +71,36 @@ internal static partial class Module1
 		exitRegistered = 1;
 	}
 
-	internal static void agw()
+	internal static void RunDefaultDomainInitializers()
 	{
 		if (!NeedsInitialization())
 		{
 			return;
 		}
-		if (agu() && !hm && __native_startup_state == __enative_startup_state.__uninitialized)
+		if (HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized)
 		{
 			__native_startup_state = __enative_startup_state.__initializing;
 			_initterm_m(nativeInitializers);
 			__native_startup_state = __enative_startup_state.__initialized;
-			hm = true;
-			hq = true;
+			nativeInitialized = true;
+			nativeInitializedFromConstructor = true;
 		}
-		if (agt() && !hk)
+		if (HasProcessInitializers() && !processInitialized)
 		{
 			_initatexit_m();
 			_initterm_m(processInitializers);
-			hk = true;
+			processInitialized = true;
 		}
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool agt()
+	internal static bool HasProcessInitializers()
 	{
 		return processInitializers.Length != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool agu()
+	internal static bool HasNativeInitializers()
 	{
 		return nativeInitializers.Length != 0;
 	}
@@ -114,7 +114,7 @@ internal static partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ahz()
+	internal unsafe static bool AtExitLockExists()
 	{
 		fixed (NativeHandle* handle = &nativeHandle)
 		{
@@ -122,7 +122,7 @@ internal static partial class Module1
 		}
 	}
 
-	internal unsafe static void ahy()
+	internal unsafe static void CreateAtExitLock()
 	{
 		fixed (NativeHandle* handle = &nativeHandle)
 		{
@@ -133,7 +133,7 @@ internal static partial class Module1
 
 	internal unsafe static int _atexit_m(delegate*<void> func)
 	{
-		return AppendExitEntry(ref hx, ref hy, ref hw, func);
+		return AppendExitEntry(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size, func);
 	}
 
 	internal unsafe static int _atexit_m_appdomain(delegate*<void> func)
@@ -147,7 +147,7 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static int AppendExitEntry(ref void** begin, ref void** end, ref uint capacity, delegate*<void> func)
 	{
-		if (!ahz() || begin == null)
+		if (!AtExitLockExists() || begin == null)
 		{
 			return -1;
 		}
@@ -174,7 +174,7 @@ internal static partial class Module1
 
 	internal unsafe static void _exit_callback()
 	{
-		RunExitList(ref hx, ref hy, ref hw);
+		RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
 	}
 
 	internal unsafe static void _app_exit_callback()
@@ -204,7 +204,7 @@ internal static partial class Module1
 		Marshal.FreeHGlobal((IntPtr)first);
 	}
 
-	internal unsafe static void aib()
+	internal unsafe static void ReleaseAtExitLock()
 	{
 		fixed (NativeHandle* handle = &nativeHandle)
 		{
@@ -217,12 +217,12 @@ internal static partial class Module1
 		}
 	}
 
-	internal static void ann()
+	internal static void MarkCleanupDone()
 	{
 		cleanupDone = true;
 	}
 
-	internal unsafe static void ahn()
+	internal unsafe static void UninitializeLastDomain()
 	{
 		UninitializeDomain(null);
 	}

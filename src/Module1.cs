@@ -5,8 +5,8 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
-using b;
-using b.Progress;
+using CrtImplementationDetails;
+using CrtImplementationDetails.Progress;
 using std;
 
 internal static partial class Module1
@@ -1068,7 +1068,7 @@ internal static partial class Module1
 		// Initialization is needed in two cases. The first is when the first condition holds and
 		// its flag is unset. The second is when the second condition holds, its flag is unset, and
 		// native startup is still uninitialized.
-		if ((agt() && !hk) || (agu() && !hm && __native_startup_state == __enative_startup_state.__uninitialized))
+		if ((HasProcessInitializers() && !processInitialized) || (HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
 		{
 			result = 1;
 		}
@@ -1119,7 +1119,7 @@ internal static partial class Module1
 		// The message is set before the call that may throw, so the load failure names
 		// default-domain initialization.
 		SetSlotText((HandleSlot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		agw();
+		RunDefaultDomainInitializers();
 	}
 
 	[DebuggerStepThrough]
@@ -1144,14 +1144,14 @@ internal static partial class Module1
 	internal unsafe static int UninitializeDomain(void* cookie)
 	{
 		_exit_callback();
-		hk = false;
-		if (hq)
+		processInitialized = false;
+		if (nativeInitializedFromConstructor)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			hq = false;
+			nativeInitializedFromConstructor = false;
 		}
-		hm = false;
+		nativeInitialized = false;
 		return 0;
 	}
 
@@ -1166,11 +1166,11 @@ internal static partial class Module1
 		{
 			// The shared count is decremented before the callbacks run, so only the call that
 			// brings it to zero runs the final process-wide step after them.
-			bool lastDomain = Interlocked.Decrement(ref hn) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			_app_exit_callback();
 			if (lastDomain)
 			{
-				ahn();
+				UninitializeLastDomain();
 			}
 		}
 	}
@@ -1185,11 +1185,11 @@ internal static partial class Module1
 	{
 		try
 		{
-			bool lastDomain = Interlocked.Decrement(ref hn) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			RunAppExitCallbacks();
 			if (lastDomain)
 			{
-				ahn();
+				UninitializeLastDomain();
 			}
 		}
 		catch (Exception ex)
@@ -1224,10 +1224,10 @@ internal static partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref hn);
+				Interlocked.Increment(ref domainCount);
 				counted = true;
 			}
-			ahk(self);
+			RunInitializationSteps(self);
 		}
 		catch (Exception fault)
 		{
@@ -1301,18 +1301,18 @@ internal static partial class Module1
 
 	internal unsafe static void RegisterDomainExit()
 	{
-		_atexit_m_appdomain((delegate*<void>)(&aib));
+		_atexit_m_appdomain((delegate*<void>)(&ReleaseAtExitLock));
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool EnsureInitialized()
 	{
-		if (!ahz())
+		if (!AtExitLockExists())
 		{
-			ahy();
+			CreateAtExitLock();
 		}
-		return ahz();
+		return AtExitLockExists();
 	}
 
 	[DebuggerStepThrough]
@@ -1325,9 +1325,9 @@ internal static partial class Module1
 			// and end both start at the encoded table address, which means the list is empty.
 			IntPtr table = Marshal.AllocHGlobal(128);
 			// Pointers are stored encoded, so any reader must decode them before dereferencing.
-			hx = (void**)_encode_pointer((void*)table);
-			hy = hx;
-			hw = 32;
+			__onexitbegin_m = (void**)_encode_pointer((void*)table);
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32;
 			result = 1;
 		}
 		return result;
@@ -1721,7 +1721,7 @@ internal static partial class Module1
 
 	internal unsafe static void RegisterExit()
 	{
-		_atexit_m((delegate*<void>)(&ann));
+		_atexit_m((delegate*<void>)(&MarkCleanupDone));
 	}
 
 	internal unsafe static int AppendBackSlash(DisposableValue* sPath)

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using b;
+using CrtImplementationDetails;
 using Xunit;
 
 // The module's start and shutdown change global state, so they are tested in this one class.
@@ -15,12 +15,12 @@ public class ModuleStateTests
 	[Fact]
 	public unsafe void LoadingInitializesTheModuleOnce()
 	{
-		Assert.Equal(1, Module1.hn);
-		Assert.True(Module1.hk);
-		Assert.True(Module1.hm);
-		Assert.True(Module1.hq);
+		Assert.Equal(1, Module1.domainCount);
+		Assert.True(Module1.processInitialized);
+		Assert.True(Module1.nativeInitialized);
+		Assert.True(Module1.nativeInitializedFromConstructor);
 		Assert.Equal(__enative_startup_state.__initialized, Module1.__native_startup_state);
-		Assert.Equal(1, ExitEntries(Module1.hx, Module1.hy));
+		Assert.Equal(1, ExitEntries(Module1.__onexitbegin_m, Module1.__onexitend_m));
 		Assert.Equal(1, ExitEntries(Module1.__onexitbegin_app_domain, Module1.__onexitend_app_domain));
 		fixed (NativeHandle* handle = &Module1.nativeHandle)
 		{
@@ -54,19 +54,19 @@ public class ModuleStateTests
 	public unsafe void UnloadingRunsTheExitListsOnceAndTheModuleLoadsAgain()
 	{
 		Module1.OnDomainUnload(null, EventArgs.Empty);
-		Assert.Equal(0, Module1.hn);
-		Assert.False(Module1.ahz());
+		Assert.Equal(0, Module1.domainCount);
+		Assert.False(Module1.AtExitLockExists());
 		Assert.True(Module1.cleanupDone);
-		Assert.False(Module1.hk);
-		Assert.False(Module1.hm);
-		Assert.False(Module1.hq);
+		Assert.False(Module1.processInitialized);
+		Assert.False(Module1.nativeInitialized);
+		Assert.False(Module1.nativeInitializedFromConstructor);
 		Assert.Equal(__enative_startup_state.__uninitialized, Module1.__native_startup_state);
-		Assert.True(Module1.hx == null && Module1.__onexitbegin_app_domain == null);
+		Assert.True(Module1.__onexitbegin_m == null && Module1.__onexitbegin_app_domain == null);
 		Assert.True(Module1.NeedsInitialization());
 
 		Module1.cleanupDone = false;
 		Module1.OnDomainUnload(null, EventArgs.Empty);
-		Assert.Equal(0, Module1.hn);
+		Assert.Equal(0, Module1.domainCount);
 		Assert.False(Module1.cleanupDone);
 
 		LanguageSupport languageSupport;
@@ -79,10 +79,10 @@ public class ModuleStateTests
 		{
 			Module1.DestroyLanguageSupport(&languageSupport);
 		}
-		Assert.Equal(1, Module1.hn);
-		Assert.True(Module1.hk && Module1.hm);
+		Assert.Equal(1, Module1.domainCount);
+		Assert.True(Module1.processInitialized && Module1.nativeInitialized);
 		Assert.Equal(0, Module1.exitSignaled);
-		Assert.True(Module1.ahz());
+		Assert.True(Module1.AtExitLockExists());
 	}
 
 	[Fact]

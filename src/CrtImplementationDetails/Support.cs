@@ -1,9 +1,9 @@
-// The C++/CLI start-up support types (namespace b as the decompiler names it).
+// The C++/CLI start-up support types, in the namespace that C++/CLI names <CrtImplementationDetails>.
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace b
+namespace CrtImplementationDetails
 {
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	[NativeCppClass]
@@ -41,7 +41,7 @@ namespace b
 	}
 }
 
-namespace b.Progress
+namespace CrtImplementationDetails.Progress
 {
 	internal enum State
 	{
