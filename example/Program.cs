@@ -37,7 +37,7 @@ internal static unsafe class Program
 		int* patches = (int*)Module1.@new(8);
 		patches[0] = (int)Patch("KB5001", "2026-12-01");
 		patches[1] = (int)Patch("KB5002", "");
-		ck* items = Module1.GetProductItems(product);
+		PatchInfoVector* items = Module1.GetProductItems(product);
 		*(int*)((nint)items + 4) = (int)patches;
 		*(int*)((nint)items + 8) = *(int*)((nint)items + 12) = (int)(patches + 2);
 

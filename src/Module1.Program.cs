@@ -68,7 +68,7 @@ internal static partial class Module1
 			for (uint product = (uint)(*(int*)((nint)productList + 4)); product != (uint)(*(int*)((nint)productList + 8)); product += 4)
 			{
 				CProduct* item = (CProduct*)(*(int*)product);
-				ck* patches = GetProductItems(item);
+				PatchInfoVector* patches = GetProductItems(item);
 				writer.WriteStartElement("Product");
 				writer.WriteElementString("Name", new string((char*)((nint)item + 4)));
 				writer.WriteElementString("PatchCount", ((*(int*)((nint)patches + 8) - *(int*)((nint)patches + 4)) >> 2).ToString());
@@ -106,7 +106,7 @@ internal static partial class Module1
 		{
 			for (uint product = (uint)(*(int*)((nint)productList + 4)); product != (uint)(*(int*)((nint)productList + 8)); product += 4)
 			{
-				ck* patches = GetProductItems((CProduct*)(*(int*)product));
+				PatchInfoVector* patches = GetProductItems((CProduct*)(*(int*)product));
 				for (uint patch = (uint)(*(int*)((nint)patches + 4)); patch != (uint)(*(int*)((nint)patches + 8)); patch += 4)
 				{
 					CPatchInfo* info = (CPatchInfo*)(*(int*)patch);

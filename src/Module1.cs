@@ -124,17 +124,17 @@ internal static partial class Module1
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern bd* ConstructNarrowString(bd* target, bd* source);
+	public unsafe static extern NarrowString* ConstructNarrowString(NarrowString* target, NarrowString* source);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void DestroyNarrowString(bd* target);
+	public unsafe static extern void DestroyNarrowString(NarrowString* target);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern sbyte* NarrowStringCStr(bd* target);
+	public unsafe static extern sbyte* NarrowStringCStr(NarrowString* target);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -452,62 +452,62 @@ internal static partial class Module1
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern bh* EndLine(bh* stream);
+	public unsafe static extern basic_ostream* EndLine(basic_ostream* stream);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void SetStreamState(bg* stream, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+	public unsafe static extern void SetStreamState(basic_ios* stream, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern bf* GetStreamBuffer(bg* stream);
+	public unsafe static extern basic_streambuf* GetStreamBuffer(basic_ios* stream);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern bh* WriteInt64(bh* stream, long value);
+	public unsafe static extern basic_ostream* WriteInt64(basic_ostream* stream, long value);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern bh* FlushStream(bh* stream);
+	public unsafe static extern basic_ostream* FlushStream(basic_ostream* stream);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern int PutChar(bf* buffer, sbyte value);
+	public unsafe static extern int PutChar(basic_streambuf* buffer, sbyte value);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void LockBuffer(bf* buffer);
+	public unsafe static extern void LockBuffer(basic_streambuf* buffer);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern sbyte GetFillChar(bg* stream);
+	public unsafe static extern sbyte GetFillChar(basic_ios* stream);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void UnlockBuffer(bf* buffer);
+	public unsafe static extern void UnlockBuffer(basic_streambuf* buffer);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern bh* GetTiedStream(bg* stream);
+	public unsafe static extern basic_ostream* GetTiedStream(basic_ios* stream);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void FinishOutput(bh* stream);
+	public unsafe static extern void FinishOutput(basic_ostream* stream);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern int PutChars(bf* buffer, sbyte* text, int count);
+	public unsafe static extern int PutChars(basic_streambuf* buffer, sbyte* text, int count);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -763,7 +763,7 @@ internal static partial class Module1
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = "ConstructNarrowStringFromText")]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern bd* ConstructNarrowString(bd* target, sbyte* text);
+	public unsafe static extern NarrowString* ConstructNarrowString(NarrowString* target, sbyte* text);
 
 	[DllImport("native", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -1387,7 +1387,7 @@ internal static partial class Module1
 	internal unsafe static sbyte* LogicErrorWhat(logic_error* self)
 	{
 		// The message string is stored at offset 12 in the error object.
-		return NarrowStringCStr((bd*)((nint)self + 12));
+		return NarrowStringCStr((NarrowString*)((nint)self + 12));
 	}
 
 	internal unsafe static IDownloader* AssignDownloader(IDownloader* self, IDownloader* source)
@@ -1495,7 +1495,7 @@ internal static partial class Module1
 		return 101u;
 	}
 
-	internal unsafe static bi.iterator* ResetIterator(bi.iterator* self)
+	internal unsafe static Sequence.iterator* ResetIterator(Sequence.iterator* self)
 	{
 		*(int*)self = 0;
 		*(int*)((nint)self + 4) = 0;
@@ -1607,7 +1607,7 @@ internal static partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IteratorsDiffer(bi.const_iterator* self, bi.const_iterator* _Right)
+	internal unsafe static bool IteratorsDiffer(Sequence.const_iterator* self, Sequence.const_iterator* _Right)
 	{
 		uint container = (uint)(*(int*)self);
 		// Comparing iterators requires both to belong to the same non-null container. Otherwise
@@ -1757,7 +1757,7 @@ internal static partial class Module1
 	{
 	}
 
-	internal unsafe static uint GetCount(ez* self)
+	internal unsafe static uint GetCount(UIntVector* self)
 	{
 		uint first = (uint)(*(int*)((nint)self + 4));
 		// The shift by 2 divides by 4-byte elements. For example, a 12-byte span gives 3. A null
@@ -1766,7 +1766,7 @@ internal static partial class Module1
 		return (uint)result;
 	}
 
-	internal unsafe static uint* FillValues(ez* self, uint* _Ptr, uint _Count, uint* _Val)
+	internal unsafe static uint* FillValues(UIntVector* self, uint* _Ptr, uint _Count, uint* _Val)
 	{
 		uint* current = _Ptr;
 		for (uint remaining = _Count; remaining > 0; remaining--)
@@ -1784,7 +1784,7 @@ internal static partial class Module1
 		delete(_Ptr);
 	}
 
-	internal unsafe static uint* CopyValues(ez* self, uint* _First, uint* _Last, uint* _Ptr)
+	internal unsafe static uint* CopyValues(UIntVector* self, uint* _First, uint* _Last, uint* _Ptr)
 	{
 		// The count is in 4-byte units, and the byte count derived from it is used as both the
 		// buffer size and the copy size. memmove_s tolerates overlapping ranges.
@@ -1944,9 +1944,9 @@ internal static partial class Module1
 		return self;
 	}
 
-	internal unsafe static void DestroyPatchEntry(fz* self)
+	internal unsafe static void DestroyPatchEntry(PatchEntry* self)
 	{
-		TidyValues((ga*)((nint)self + 4));
+		TidyValues((ValueVector*)((nint)self + 4));
 	}
 
 	internal unsafe static void DestroyPatchStruct(PatchStruct* self)
@@ -1959,12 +1959,12 @@ internal static partial class Module1
 		return 103u;
 	}
 
-	internal unsafe static void DestroyValueVector(ga* self)
+	internal unsafe static void DestroyValueVector(ValueVector* self)
 	{
 		TidyValues(self);
 	}
 
-	internal unsafe static uint GetValueVectorCount(ga* self)
+	internal unsafe static uint GetValueVectorCount(ValueVector* self)
 	{
 		uint first = (uint)(*(int*)((nint)self + 4));
 		// The count is the byte span divided by the 28-byte element size. For example, 84 bytes
@@ -1973,12 +1973,12 @@ internal static partial class Module1
 		return (uint)result;
 	}
 
-	internal unsafe static void DestroyPatchVector(gb* self)
+	internal unsafe static void DestroyPatchVector(PatchVector* self)
 	{
 		TidyPatches(self);
 	}
 
-	internal unsafe static uint GetPatchVectorCount(gb* self)
+	internal unsafe static uint GetPatchVectorCount(PatchVector* self)
 	{
 		uint first = (uint)(*(int*)((nint)self + 4));
 		// The shift by 5 divides by the 32-byte record size. For example, 96 bytes gives 3.
@@ -1986,24 +1986,24 @@ internal static partial class Module1
 		return (uint)result;
 	}
 
-	internal unsafe static gf._Node** LeftNode(gf._Node* _Pnode)
+	internal unsafe static PatchTreeBase._Node** LeftNode(PatchTreeBase._Node* _Pnode)
 	{
-		return (gf._Node**)_Pnode;
+		return (PatchTreeBase._Node**)_Pnode;
 	}
 
-	internal unsafe static gf._Node** RightNode(gf._Node* _Pnode)
+	internal unsafe static PatchTreeBase._Node** RightNode(PatchTreeBase._Node* _Pnode)
 	{
-		return (gf._Node**)((nint)_Pnode + 8);
+		return (PatchTreeBase._Node**)((nint)_Pnode + 8);
 	}
 
-	internal unsafe static gf._Node** RootNode(fw* self)
+	internal unsafe static PatchTreeBase._Node** RootNode(PatchTree* self)
 	{
 		// The header node is reached through the pointer at offset 4, and the root is the header's
 		// parent link at offset 4.
-		return (gf._Node**)(*(int*)((nint)self + 4) + 4);
+		return (PatchTreeBase._Node**)(*(int*)((nint)self + 4) + 4);
 	}
 
-	internal unsafe static ft* BeginValues(ga* self, ft* result)
+	internal unsafe static ValueIterator* BeginValues(ValueVector* self, ValueIterator* result)
 	{
 		DisposableValue* first = (DisposableValue*)(*(int*)((nint)self + 4));
 		*(int*)result = 0;
@@ -2019,7 +2019,7 @@ internal static partial class Module1
 		return result;
 	}
 
-	internal unsafe static ft* EndValues(ga* self, ft* result)
+	internal unsafe static ValueIterator* EndValues(ValueVector* self, ValueIterator* result)
 	{
 		DisposableValue* last = (DisposableValue*)(*(int*)((nint)self + 8));
 		*(int*)result = 0;
@@ -2035,7 +2035,7 @@ internal static partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool BuyValues(ga* self, uint _Capacity)
+	internal unsafe static bool BuyValues(ValueVector* self, uint _Capacity)
 	{
 		*(int*)((nint)self + 4) = 0;
 		*(int*)((nint)self + 8) = 0;
@@ -2057,7 +2057,7 @@ internal static partial class Module1
 		return true;
 	}
 
-	internal unsafe static void TidyValues(ga* self)
+	internal unsafe static void TidyValues(ValueVector* self)
 	{
 		// A null start pointer means nothing was ever allocated, so there is nothing to destroy or
 		// free. The three pointers are still reset afterwards.
@@ -2078,7 +2078,7 @@ internal static partial class Module1
 		*(int*)((nint)self + 12) = 0;
 	}
 
-	internal unsafe static void TidyPatches(gb* self)
+	internal unsafe static void TidyPatches(PatchVector* self)
 	{
 		uint first = (uint)(*(int*)((nint)self + 4));
 		if (first != 0)
@@ -2102,22 +2102,22 @@ internal static partial class Module1
 		delete(_Ptr);
 	}
 
-	internal unsafe static sbyte* IsNilNode(gf._Node* _Pnode)
+	internal unsafe static sbyte* IsNilNode(PatchTreeBase._Node* _Pnode)
 	{
 		return (sbyte*)((nint)_Pnode + 32);
 	}
 
-	internal unsafe static gf._Node** ParentNode(gf._Node* _Pnode)
+	internal unsafe static PatchTreeBase._Node** ParentNode(PatchTreeBase._Node* _Pnode)
 	{
-		return (gf._Node**)((nint)_Pnode + 4);
+		return (PatchTreeBase._Node**)((nint)_Pnode + 4);
 	}
 
-	internal unsafe static void DeallocateNode(gg* self, gf._Node* _Ptr, uint count)
+	internal unsafe static void DeallocateNode(PatchNodeAllocator* self, PatchTreeBase._Node* _Ptr, uint count)
 	{
 		delete(_Ptr);
 	}
 
-	internal unsafe static void DestroyValueRange(ga* self, DisposableValue* _First, DisposableValue* _Last)
+	internal unsafe static void DestroyValueRange(ValueVector* self, DisposableValue* _First, DisposableValue* _Last)
 	{
 		for (DisposableValue* current = _First; (nint)current != (nint)_Last; current = (DisposableValue*)((nint)current + 28))
 		{
@@ -2125,7 +2125,7 @@ internal static partial class Module1
 		}
 	}
 
-	internal unsafe static void DestroyPatchRange(gb* self, PatchStruct* _First, PatchStruct* _Last)
+	internal unsafe static void DestroyPatchRange(PatchVector* self, PatchStruct* _First, PatchStruct* _Last)
 	{
 		for (PatchStruct* current = _First; (nint)current != (nint)_Last; current = (PatchStruct*)((nint)current + 32))
 		{
@@ -2143,24 +2143,24 @@ internal static partial class Module1
 	/// right-hand chains. The flag byte at offset 33 marks the nil sentinel. The walk stops at a
 	/// node whose flag is set, and the sentinel itself is never freed here.
 	/// </summary>
-	internal unsafe static void EraseTree(fw* self, gf._Node* _Rootnode)
+	internal unsafe static void EraseTree(PatchTree* self, PatchTreeBase._Node* _Rootnode)
 	{
-		gf._Node* next = _Rootnode;
+		PatchTreeBase._Node* next = _Rootnode;
 		if (*(sbyte*)((nint)_Rootnode + 33) == 0)
 		{
 			do
 			{
 				// The right subtree must be erased before this node is freed, because its link is
 				// read from the node about to be deleted.
-				EraseTree(self, (gf._Node*)(*(int*)((nint)next + 8)));
+				EraseTree(self, (PatchTreeBase._Node*)(*(int*)((nint)next + 8)));
 				// The left link is saved before the node is freed. Reading it after the delete at
 				// the end of the loop would touch freed memory.
-				next = (gf._Node*)(*(int*)next);
+				next = (PatchTreeBase._Node*)(*(int*)next);
 				// The node's value starts at offset 12 and its vector sits 4 bytes into that
 				// value. The vector body is destroyed inline here, so the element stride of 28
 				// must match TidyValues.
-				fz* entry = (fz*)((nint)_Rootnode + 12);
-				ga* values = (ga*)((nint)entry + 4);
+				PatchEntry* entry = (PatchEntry*)((nint)_Rootnode + 12);
+				ValueVector* values = (ValueVector*)((nint)entry + 4);
 				uint first = (uint)(*(int*)((nint)values + 4));
 				if (first != 0)
 				{
@@ -2183,10 +2183,10 @@ internal static partial class Module1
 		}
 	}
 
-	internal unsafe static void DestroyNodeValue(gg* self, gf._Node* _Ptr)
+	internal unsafe static void DestroyNodeValue(PatchNodeAllocator* self, PatchTreeBase._Node* _Ptr)
 	{
-		fz* entry = (fz*)((nint)_Ptr + 12);
-		TidyValues((ga*)((nint)entry + 4));
+		PatchEntry* entry = (PatchEntry*)((nint)_Ptr + 12);
+		TidyValues((ValueVector*)((nint)entry + 4));
 	}
 
 	internal unsafe static DisposableValue* MoveValuesBackward(DisposableValue* _First, DisposableValue* _Last, DisposableValue* _Dest)
@@ -2448,12 +2448,12 @@ internal static partial class Module1
 		return 104u;
 	}
 
-	internal unsafe static ck* GetProductItems(CProduct* self)
+	internal unsafe static PatchInfoVector* GetProductItems(CProduct* self)
 	{
-		return (ck*)((nint)self + 692);
+		return (PatchInfoVector*)((nint)self + 692);
 	}
 
-	internal unsafe static void DestroyNamedValue(gm* self)
+	internal unsafe static void DestroyNamedValue(NamedValue* self)
 	{
 		DestroyValue((DisposableValue*)self);
 	}
@@ -2463,42 +2463,42 @@ internal static partial class Module1
 		return *(int*)((nint)self + 940);
 	}
 
-	internal unsafe static sbyte* IsNilStringNode(go._Node* _Pnode)
+	internal unsafe static sbyte* IsNilStringNode(StringTreeBase._Node* _Pnode)
 	{
 		return (sbyte*)((nint)_Pnode + 44);
 	}
 
-	internal unsafe static go._Node** StringLeftNode(go._Node* _Pnode)
+	internal unsafe static StringTreeBase._Node** StringLeftNode(StringTreeBase._Node* _Pnode)
 	{
-		return (go._Node**)_Pnode;
+		return (StringTreeBase._Node**)_Pnode;
 	}
 
-	internal unsafe static go._Node** StringParentNode(go._Node* _Pnode)
+	internal unsafe static StringTreeBase._Node** StringParentNode(StringTreeBase._Node* _Pnode)
 	{
-		return (go._Node**)((nint)_Pnode + 4);
+		return (StringTreeBase._Node**)((nint)_Pnode + 4);
 	}
 
-	internal unsafe static go._Node** StringRightNode(go._Node* _Pnode)
+	internal unsafe static StringTreeBase._Node** StringRightNode(StringTreeBase._Node* _Pnode)
 	{
-		return (go._Node**)((nint)_Pnode + 8);
+		return (StringTreeBase._Node**)((nint)_Pnode + 8);
 	}
 
 	/// <summary>
 	/// This uses the same header layout as RootNode: the pointer at 4, then the parent link at 4.
 	/// </summary>
-	internal unsafe static go._Node** StringRootNode(gk* self)
+	internal unsafe static StringTreeBase._Node** StringRootNode(StringTree* self)
 	{
-		return (go._Node**)(*(int*)((nint)self + 4) + 4);
+		return (StringTreeBase._Node**)(*(int*)((nint)self + 4) + 4);
 	}
 
-	internal unsafe static void DeallocateStringNode(gq* self, go._Node* _Ptr, uint count)
+	internal unsafe static void DeallocateStringNode(StringNodeAllocator* self, StringTreeBase._Node* _Ptr, uint count)
 	{
 		delete(_Ptr);
 	}
 
-	internal unsafe static void DestroyStringNodeValue(gq* self, go._Node* _Ptr)
+	internal unsafe static void DestroyStringNodeValue(StringNodeAllocator* self, StringTreeBase._Node* _Ptr)
 	{
-		gm* value = (gm*)((nint)_Ptr + 12);
+		NamedValue* value = (NamedValue*)((nint)_Ptr + 12);
 		DestroyValue((DisposableValue*)value);
 	}
 
@@ -2507,18 +2507,18 @@ internal static partial class Module1
 	/// string-keyed nodes. Here the nil flag is at offset 45 rather than 33, so the two walks
 	/// cannot share code.
 	/// </summary>
-	internal unsafe static void EraseStringTree(gk* self, go._Node* _Rootnode)
+	internal unsafe static void EraseStringTree(StringTree* self, StringTreeBase._Node* _Rootnode)
 	{
-		go._Node* next = _Rootnode;
+		StringTreeBase._Node* next = _Rootnode;
 		if (*(sbyte*)((nint)_Rootnode + 45) == 0)
 		{
 			do
 			{
 				// The left link is captured on the next line, before this node is deleted, so the
 				// walk never reads freed memory.
-				EraseStringTree(self, (go._Node*)(*(int*)((nint)next + 8)));
-				next = (go._Node*)(*(int*)next);
-				gm* value = (gm*)((nint)_Rootnode + 12);
+				EraseStringTree(self, (StringTreeBase._Node*)(*(int*)((nint)next + 8)));
+				next = (StringTreeBase._Node*)(*(int*)next);
+				NamedValue* value = (NamedValue*)((nint)_Rootnode + 12);
 				DestroyValue((DisposableValue*)value);
 				delete((void*)_Rootnode);
 				_Rootnode = next;

@@ -11,7 +11,7 @@ internal struct DisposableValue { }
 
 [StructLayout(LayoutKind.Sequential, Size = 28)]
 [NativeCppClass]
-internal struct bd { }
+internal struct NarrowString { }
 
 [StructLayout(LayoutKind.Sequential, Size = 32)]
 [NativeCppClass]
@@ -19,31 +19,31 @@ internal struct PatchStruct { }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]
-internal struct ez { }
+internal struct UIntVector { }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]
-internal struct ga { }
+internal struct ValueVector { }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]
-internal struct gb { }
+internal struct PatchVector { }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]
-internal struct ck { }
+internal struct PatchInfoVector { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
 [NativeCppClass]
-internal struct ft { }
+internal struct ValueIterator { }
 
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 [NativeCppClass]
-internal struct fz { }
+internal struct PatchEntry { }
 
 [StructLayout(LayoutKind.Sequential, Size = 32)]
 [NativeCppClass]
-internal struct gm { }
+internal struct NamedValue { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
@@ -104,7 +104,7 @@ internal struct CProduct { }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
 [NativeCppClass]
-internal struct bi
+internal struct Sequence
 {
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	[NativeCppClass]
@@ -116,7 +116,7 @@ internal struct bi
 }
 
 [NativeCppClass]
-internal struct gf
+internal struct PatchTreeBase
 {
 	[StructLayout(LayoutKind.Sequential, Size = 36)]
 	[NativeCppClass]
@@ -124,21 +124,12 @@ internal struct gf
 }
 
 [NativeCppClass]
-internal struct go
+internal struct StringTreeBase
 {
 	[StructLayout(LayoutKind.Sequential, Size = 48)]
 	[NativeCppClass]
 	internal struct _Node { }
 }
-
-[NativeCppClass]
-internal struct bf { }
-
-[NativeCppClass]
-internal struct bg { }
-
-[NativeCppClass]
-internal struct bh { }
 
 [NativeCppClass]
 internal struct CCryptography { }
@@ -165,16 +156,16 @@ internal struct CopyOnlyValue { }
 internal struct CReportGenerator { }
 
 [NativeCppClass]
-internal struct fw { }
+internal struct PatchTree { }
 
 [NativeCppClass]
-internal struct gg { }
+internal struct PatchNodeAllocator { }
 
 [NativeCppClass]
-internal struct gk { }
+internal struct StringTree { }
 
 [NativeCppClass]
-internal struct gq { }
+internal struct StringNodeAllocator { }
 
 [NativeCppClass]
 internal struct HINSTANCE__ { }

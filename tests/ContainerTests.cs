@@ -4,13 +4,13 @@ using Xunit;
 
 public unsafe class ContainerTests
 {
-	private static DisposableValue* At(ga* vector, int index)
+	private static DisposableValue* At(ValueVector* vector, int index)
 	{
 		return (DisposableValue*)(*(int*)((nint)vector + 4) + index * 28);
 	}
 
 	// Constructs copies of the texts at the vector's used end, as an insert does.
-	private static void Push(ga* vector, params string[] texts)
+	private static void Push(ValueVector* vector, params string[] texts)
 	{
 		DisposableValue* source = Native.Alloc<DisposableValue>(28);
 		foreach (string text in texts)
@@ -26,22 +26,22 @@ public unsafe class ContainerTests
 	[Fact]
 	public void StringVectorHoldsMovesAndFreesItsValues()
 	{
-		ga* vector = Native.Alloc<ga>(16);
+		ValueVector* vector = Native.Alloc<ValueVector>(16);
 		Assert.False(Module1.BuyValues(vector, 0));
 		Assert.Throws<InvalidOperationException>(() => Module1.BuyValues(vector, 153391690));
 		Assert.True(Module1.BuyValues(vector, 4));
 		Push(vector, "first", "a longer second value", "third");
 		Assert.Equal(3u, Module1.GetValueVectorCount(vector));
 
-		ft begin, end;
+		ValueIterator begin, end;
 		Module1.BeginValues(vector, &begin);
 		Module1.EndValues(vector, &end);
-		Assert.True(Module1.IteratorsDiffer((bi.const_iterator*)&begin, (bi.const_iterator*)&end));
-		Assert.False(Module1.IteratorsDiffer((bi.const_iterator*)&begin, (bi.const_iterator*)&begin));
-		ga* other = Native.Alloc<ga>(16);
-		ft otherEnd;
+		Assert.True(Module1.IteratorsDiffer((Sequence.const_iterator*)&begin, (Sequence.const_iterator*)&end));
+		Assert.False(Module1.IteratorsDiffer((Sequence.const_iterator*)&begin, (Sequence.const_iterator*)&begin));
+		ValueVector* other = Native.Alloc<ValueVector>(16);
+		ValueIterator otherEnd;
 		Module1.EndValues(other, &otherEnd);
-		Module1.IteratorsDiffer((bi.const_iterator*)&begin, (bi.const_iterator*)&otherEnd);
+		Module1.IteratorsDiffer((Sequence.const_iterator*)&begin, (Sequence.const_iterator*)&otherEnd);
 		Assert.Equal(22, Marshal.GetLastWin32Error());
 
 		// Moving the first two up by one slot swaps them into place: the first slot then holds
@@ -63,7 +63,7 @@ public unsafe class ContainerTests
 	[Fact]
 	public void PatchVectorCopiesRecordsBackward()
 	{
-		gb* vector = Native.Alloc<gb>(16);
+		PatchVector* vector = Native.Alloc<PatchVector>(16);
 		PatchStruct* storage = Native.Alloc<PatchStruct>(4 * 32);
 		*(int*)((nint)vector + 4) = (int)storage;
 		*(int*)((nint)vector + 8) = (int)storage;
@@ -95,7 +95,7 @@ public unsafe class ContainerTests
 	[Fact]
 	public void ValueVectorCountsFillsAndCopies()
 	{
-		ez* vector = Native.Alloc<ez>(16);
+		UIntVector* vector = Native.Alloc<UIntVector>(16);
 		Assert.Equal(0u, Module1.GetCount(vector));
 		uint* storage = Native.Alloc<uint>(6 * 4);
 		uint fill = 7;
@@ -158,9 +158,9 @@ public unsafe class ContainerTests
 		std.logic_error* error = Native.Alloc<std.logic_error>(40);
 		fixed (byte* message = System.Text.Encoding.ASCII.GetBytes("invalid vector<T> subscript\0"))
 		{
-			Module1.ConstructNarrowString((bd*)((nint)error + 12), (sbyte*)message);
+			Module1.ConstructNarrowString((NarrowString*)((nint)error + 12), (sbyte*)message);
 		}
 		Assert.Equal("invalid vector<T> subscript", new string(Module1.LogicErrorWhat(error)));
-		Module1.DestroyNarrowString((bd*)((nint)error + 12));
+		Module1.DestroyNarrowString((NarrowString*)((nint)error + 12));
 	}
 }

@@ -14,4 +14,13 @@ namespace std
 
 	[NativeCppClass]
 	internal struct ios_base { }
+
+	[NativeCppClass]
+	internal struct basic_ios { }
+
+	[NativeCppClass]
+	internal struct basic_ostream { }
+
+	[NativeCppClass]
+	internal struct basic_streambuf { }
 }
