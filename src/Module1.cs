@@ -2102,7 +2102,7 @@ internal static partial class Module1
 		delete(_Ptr);
 	}
 
-	internal unsafe static sbyte* IsNilNode(PatchTreeBase._Node* _Pnode)
+	internal unsafe static sbyte* NodeColor(PatchTreeBase._Node* _Pnode)
 	{
 		return (sbyte*)((nint)_Pnode + 32);
 	}
@@ -2463,7 +2463,7 @@ internal static partial class Module1
 		return *(int*)((nint)self + 940);
 	}
 
-	internal unsafe static sbyte* IsNilStringNode(StringTreeBase._Node* _Pnode)
+	internal unsafe static sbyte* StringNodeColor(StringTreeBase._Node* _Pnode)
 	{
 		return (sbyte*)((nint)_Pnode + 44);
 	}
