@@ -6,7 +6,7 @@ using System.Xml;
 // constructor, the string vector's allocation, the path helpers and the report writers.
 internal static partial class Module1
 {
-	internal unsafe static CHTTPDownloader* aob(CHTTPDownloader* self)
+	internal unsafe static CHTTPDownloader* ConstructHTTPDownloader(CHTTPDownloader* self)
 	{
 		// The whole object starts cleared, so the session, connection and request handles at 8, 12
 		// and 16 are null and CloseHandles skips them.
@@ -17,12 +17,12 @@ internal static partial class Module1
 		return self;
 	}
 
-	internal unsafe static DisposableValue* aro(CopyOnlyBlock* self, uint count)
+	internal unsafe static DisposableValue* AllocateValues(CopyOnlyBlock* self, uint count)
 	{
 		return (DisposableValue*)@new(count * 28);
 	}
 
-	internal static void arz()
+	internal static void ThrowVectorTooLong()
 	{
 		throw new InvalidOperationException("vector<T> too long");
 	}
@@ -61,7 +61,7 @@ internal static partial class Module1
 		out_szAPMPath[length] = '\0';
 	}
 
-	internal unsafe static void atj(CReportGenerator* self, CProductList* productList)
+	internal unsafe static void GenerateProductsReport(CReportGenerator* self, CProductList* productList)
 	{
 		using (XmlWriter writer = OpenReport(self, "Products.xml", "Products"))
 		{
@@ -77,12 +77,12 @@ internal static partial class Module1
 		}
 	}
 
-	internal unsafe static void atk(CReportGenerator* self, CProductList* productList)
+	internal unsafe static void GeneratePatchesReport(CReportGenerator* self, CProductList* productList)
 	{
 		WritePatchReport(self, productList, "Patches.xml", "Patches", history: false);
 	}
 
-	internal unsafe static void atl(CReportGenerator* self, CProductList* productList)
+	internal unsafe static void GenerateHistoryReport(CReportGenerator* self, CProductList* productList)
 	{
 		WritePatchReport(self, productList, "History.xml", "History", history: true);
 	}

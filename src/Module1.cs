@@ -1634,7 +1634,7 @@ internal static partial class Module1
 		{
 			if (memory != null)
 			{
-				downloader = aob(memory);
+				downloader = ConstructHTTPDownloader(memory);
 			}
 			else
 			{
@@ -2048,9 +2048,9 @@ internal static partial class Module1
 		// 4294967292, while one more element would pass 4294967295.
 		if (153391689 < _Capacity)
 		{
-			arz();
+			ThrowVectorTooLong();
 		}
-		DisposableValue* storage = aro((CopyOnlyBlock*)self, _Capacity);
+		DisposableValue* storage = AllocateValues((CopyOnlyBlock*)self, _Capacity);
 		*(int*)((nint)self + 4) = (int)storage;
 		*(int*)((nint)self + 8) = (int)storage;
 		*(int*)((nint)self + 12) = (int)((int)_Capacity * 28 + (nint)storage);
@@ -2408,13 +2408,13 @@ internal static partial class Module1
 		switch (reportType)
 		{
 		case REPORT_TYPE.REPORT_PRODUCTS:
-			atj(self, productList);
+			GenerateProductsReport(self, productList);
 			break;
 		case REPORT_TYPE.REPORT_PATCHES:
-			atk(self, productList);
+			GeneratePatchesReport(self, productList);
 			break;
 		case REPORT_TYPE.REPORT_HISTORY:
-			atl(self, productList);
+			GenerateHistoryReport(self, productList);
 			break;
 		}
 		return 1;

@@ -16,7 +16,7 @@ public unsafe class CommandTests
 	[Fact]
 	public void CloseHandlesClosesAndClearsEachHandle()
 	{
-		CHTTPDownloader* downloader = Module1.aob(Native.Alloc<CHTTPDownloader>(1616));
+		CHTTPDownloader* downloader = Module1.ConstructHTTPDownloader(Native.Alloc<CHTTPDownloader>(1616));
 		fixed (char* agent = "updater")
 		{
 			for (int offset = 8; offset <= 16; offset += 4)
