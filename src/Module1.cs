@@ -1012,45 +1012,18 @@ internal static partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsSafeForManagedCode()
 	{
-		int dllMainReasonSet;
-		if (__native_dllmain_reason != uint.MaxValue)
-		{
-			dllMainReasonSet = 1;
-		}
-		else
-		{
-			dllMainReasonSet = 0;
-		}
-		if ((byte)dllMainReasonSet == 0)
+		if (__native_dllmain_reason == uint.MaxValue)
 		{
 			return true;
 		}
-		int vcclritReasonSet;
 		// A recorded alternate reason also allows managed code, whatever the DllMain reason holds.
 		if (__native_vcclrit_reason != uint.MaxValue)
 		{
-			vcclritReasonSet = 1;
-		}
-		else
-		{
-			vcclritReasonSet = 0;
-		}
-		if ((byte)vcclritReasonSet != 0)
-		{
 			return true;
 		}
-		int result;
 		// Otherwise managed code is refused only while DllMain is handling reason 1 or reason 0.
 		// Any other recorded reason allows it.
-		if ((byte)((__native_dllmain_reason == 1) ? 1 : 0) == 0 && (byte)((__native_dllmain_reason == 0) ? 1 : 0) == 0)
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return (byte)result != 0;
+		return __native_dllmain_reason != 1 && __native_dllmain_reason != 0;
 	}
 
 	internal unsafe static int KeepCookieAlive(void* cookie)
@@ -1064,19 +1037,10 @@ internal static partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		int result;
 		// Initialization is needed in two cases. The first is when the first condition holds and
 		// its flag is unset. The second is when the second condition holds, its flag is unset, and
 		// native startup is still uninitialized.
-		if ((HasProcessInitializers() && !processInitialized) || (HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return (byte)result != 0;
+		return (HasProcessInitializers() && !processInitialized) || (HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	internal static void ResetExitRegistered()
