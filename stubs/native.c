@@ -230,9 +230,9 @@ int _wfopen_s(uint32_t *result, const wchar16 *fileName, const wchar16 *mode)
 	s->eof = s->error = 0;
 	pthread_mutex_lock(&heap_lock);
 	s->next = open_streams;
-	open_streams = (uint32_t)(uintptr_t)s;
+	open_streams = ADDRESS(s);
 	pthread_mutex_unlock(&heap_lock);
-	*result = (uint32_t)(uintptr_t)s;
+	*result = ADDRESS(s);
 	return 0;
 }
 
@@ -290,7 +290,7 @@ int fclose(stream *s)
 	}
 	pthread_mutex_lock(&heap_lock);
 	for (uint32_t *link = &open_streams; *link; link = &((stream *)(uintptr_t)*link)->next) {
-		if (*link == (uint32_t)(uintptr_t)s) {
+		if (*link == ADDRESS(s)) {
 			*link = s->next;
 			break;
 		}
@@ -364,7 +364,7 @@ static int text_grow(text *t, uint32_t count, size_t unit)
 	memcpy(data, text_data(t, unit), ((size_t)t->length + 1) * unit);
 	if (t->capacity >= 16 / unit)
 		heap_free((void *)(uintptr_t)t->u.address);
-	t->u.address = (uint32_t)(uintptr_t)data;
+	t->u.address = ADDRESS(data);
 	t->capacity = capacity;
 	return 1;
 }
