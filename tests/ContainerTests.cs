@@ -93,7 +93,7 @@ public unsafe class ContainerTests
 	}
 
 	[Fact]
-	public void ValueVectorCountsFillsAndCopies()
+	public void UIntVectorCountsFillsAndCopies()
 	{
 		UIntVector* vector = Native.Alloc<UIntVector>(16);
 		Assert.Equal(0u, Module1.GetCount(vector));
