@@ -71,7 +71,7 @@ internal static partial class Module1
 				PatchInfoVector* patches = GetProductItems(item);
 				writer.WriteStartElement("Product");
 				writer.WriteElementString("Name", new string((char*)((nint)item + 4)));
-				writer.WriteElementString("PatchCount", ((*(int*)((nint)patches + 8) - *(int*)((nint)patches + 4)) >> 2).ToString());
+				writer.WriteElementString("PatchCount", GetCount((UIntVector*)patches).ToString());
 				writer.WriteEndElement();
 			}
 		}
